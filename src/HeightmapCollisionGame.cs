@@ -219,6 +219,16 @@ namespace HeightmapCollision
         #endregion
         int m_CurItem = 0;
         public int m_CurrentSuit;
+        /// <summary>
+        /// Suit indices into ShopItems that other classes compare with m_CurrentSuit.
+        /// </summary>
+        public static class Suits
+        {
+            /// <summary>
+            /// The "Shop Keep Suit", which wins the shop's discount.
+            /// </summary>
+            public const int Gold = 3;
+        }
         public ShopItem[] ShopItems;
         float m_CurMovePauseTimer = 0;
         public void PauseMovement(float duration)
@@ -1506,8 +1516,8 @@ namespace HeightmapCollision
                             if (item.Price < 100)
                                 prefix = " ";
 
-                            m_SpriteBatch.DrawString(m_ShopFont, prefix + item.Price.ToString(), pos + new Vector2(1, 1), new Color(0, 0, 0, color.A));
-                            m_SpriteBatch.DrawString(m_ShopFont, prefix + item.Price.ToString(), pos, new Color(color.R, color.G, 0, color.A));
+                            m_SpriteBatch.DrawString(m_ShopFont, prefix + item.Price.ToString(), pos + new Vector2(1, 1), new Color(0, 0, 0, (int)color.A));
+                            m_SpriteBatch.DrawString(m_ShopFont, prefix + item.Price.ToString(), pos, new Color(color.R, color.G, 0, (int)color.A));
                             m_SpriteBatch.Draw(m_CoinTextureSmall, pos + new Vector2(2, 0), Color.White);
                         }
                         Vector2 subFramePos = new Vector2(46, 78);

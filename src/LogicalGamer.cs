@@ -2,14 +2,6 @@ using Microsoft.Xna.Framework;
 
 namespace HeightmapCollision
 {
-    public enum LogicalGamerIndex
-    {
-        One = 0,
-        Two,
-        Three,
-        Four
-    }
-
     /// <summary>
     /// Maps logical players to physical controller slots; the identity mapping holds until
     /// SetPlayerIndex changes it.
