@@ -10,8 +10,9 @@ namespace HeightmapCollision.Pipeline
     /// <summary>
     /// Turns a heightmap image into the terrain model: one vertex per pixel, TerrainScale apart
     /// and centred on the origin, raised by the pixel's brightness times TerrainBumpiness (black
-    /// is the floor, at height 0). The model is drawn with BasicEffect and carries the heights in
-    /// its Tag as a HeightMapInfo, which the game uses for collision.
+    /// is the floor, at height 0). The model is drawn with BasicEffect, its vertex colours dark on
+    /// the floor and light on the walls, and carries the heights in its Tag as a HeightMapInfo,
+    /// which the game uses for collision.
     /// </summary>
     [ContentProcessor(DisplayName = "Terrain Processor")]
     public class TerrainProcessor : ContentProcessor<Texture2DContent, ModelContent>
@@ -37,18 +38,19 @@ namespace HeightmapCollision.Pipeline
                 }
             }
 
-            builder.SetMaterial(new BasicMaterialContent { DiffuseColor = new Vector3(0.6f, 0.6f, 0.7f) });
+            builder.SetMaterial(new BasicMaterialContent { VertexColorEnabled = true });
+            int colorChannel = builder.CreateVertexChannel<Color>(VertexChannelNames.Color(0));
             for (int z = 0; z < height - 1; z++)
             {
                 for (int x = 0; x < width - 1; x++)
                 {
-                    AddVertex(builder, x, z, width);
-                    AddVertex(builder, x + 1, z, width);
-                    AddVertex(builder, x + 1, z + 1, width);
+                    AddVertex(builder, colorChannel, heights, x, z);
+                    AddVertex(builder, colorChannel, heights, x + 1, z);
+                    AddVertex(builder, colorChannel, heights, x + 1, z + 1);
 
-                    AddVertex(builder, x, z, width);
-                    AddVertex(builder, x + 1, z + 1, width);
-                    AddVertex(builder, x, z + 1, width);
+                    AddVertex(builder, colorChannel, heights, x, z);
+                    AddVertex(builder, colorChannel, heights, x + 1, z + 1);
+                    AddVertex(builder, colorChannel, heights, x, z + 1);
                 }
             }
 
@@ -59,9 +61,11 @@ namespace HeightmapCollision.Pipeline
             return model;
         }
 
-        static void AddVertex(MeshBuilder builder, int x, int z, int width)
+        void AddVertex(MeshBuilder builder, int colorChannel, float[,] heights, int x, int z)
         {
-            builder.AddTriangleVertex(x + z * width);
+            float wall = heights[x, z] / TerrainBumpiness;
+            builder.SetVertexChannelData(colorChannel, Color.Lerp(new Color(40, 40, 60), new Color(200, 200, 210), wall));
+            builder.AddTriangleVertex(x + z * heights.GetLength(0));
         }
     }
 
