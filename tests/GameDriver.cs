@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
+using Xunit;
+using HeightmapCollision;
+using VirtualPad;
+
+namespace HeightmapCollision.Tests
+{
+    /// <summary>
+    /// Runs HeightmapCollisionGame as Program does, with the virtual controller as its first pad and
+    /// a script that runs inside the game's update loop: the script yields a condition to wait for
+    /// (Func&lt;bool&gt;), a number of seconds (double) or a number of frames (int), and checks the
+    /// game with xunit asserts. Saves go to a new temporary folder. MonoGame cannot start a
+    /// second game in one process, so each test runs its script in a process of its own.
+    /// </summary>
+    public sealed class GameDriver : GameComponent
+    {
+        const double Timeout = 60;
+
+        public readonly HeightmapCollisionGame Game;
+        public readonly VirtualController Pad;
+        public readonly string SaveFolder;
+        IEnumerator<object> m_Script;
+        Func<bool> m_WaitFor;
+        double m_WaitSeconds;
+        int m_WaitFrames;
+        double m_Elapsed;
+        Exception m_Failure;
+
+        GameDriver(HeightmapCollisionGame game, string saveFolder, Func<GameDriver, IEnumerable<object>> script) : base(game)
+        {
+            Game = game;
+            SaveFolder = saveFolder;
+            Pad = new VirtualController(game);
+            m_Script = script(this).GetEnumerator();
+        }
+
+        /// <summary>
+        /// Runs the script, a static method, in a new process of this assembly (see Main), and
+        /// fails with that process's output when the script fails.
+        /// </summary>
+        public static void Run(Func<GameDriver, IEnumerable<object>> script, string saveFolder = null)
+        {
+            saveFolder = saveFolder ?? NewSaveFolder();
+            ProcessStartInfo start = new ProcessStartInfo("dotnet");
+            start.ArgumentList.Add(typeof(GameDriver).Assembly.Location);
+            start.ArgumentList.Add(script.Method.DeclaringType.FullName);
+            start.ArgumentList.Add(script.Method.Name);
+            start.ArgumentList.Add(saveFolder);
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            using (Process process = Process.Start(start))
+            {
+                Task<string> error = process.StandardError.ReadToEndAsync();
+                string output = process.StandardOutput.ReadToEnd();
+                if (!process.WaitForExit((int)(Timeout + 30) * 1000))
+                    process.Kill();
+                Assert.True(process.HasExited && process.ExitCode == 0, output + error.Result);
+            }
+        }
+
+        static int Main(string[] args)
+        {
+            MethodInfo method = Type.GetType(args[0]).GetMethod(args[1], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            try
+            {
+                RunHere((Func<GameDriver, IEnumerable<object>>)method.CreateDelegate(typeof(Func<GameDriver, IEnumerable<object>>)), args[2]);
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                return 1;
+            }
+        }
+
+        static void RunHere(Func<GameDriver, IEnumerable<object>> script, string saveFolder)
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", saveFolder);
+            using (HeightmapCollisionGame game = new HeightmapCollisionGame())
+            {
+                GameDriver driver = new GameDriver(game, saveFolder, script);
+                game.Components.Add(driver.Pad);
+                game.Components.Add(driver);
+                game.Run();
+                if (driver.m_Failure != null)
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(driver.m_Failure).Throw();
+            }
+        }
+
+        public static string NewSaveFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "maze-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            if (m_Failure != null)
+                return;
+            double dt = gameTime.ElapsedGameTime.TotalSeconds;
+            m_Elapsed += dt;
+            try
+            {
+                if (m_Elapsed > Timeout)
+                    throw new TimeoutException("The script did not finish within " + Timeout + " s");
+                if (m_WaitFor != null && !m_WaitFor())
+                    return;
+                m_WaitFor = null;
+                if (m_WaitSeconds > 0)
+                {
+                    m_WaitSeconds -= dt;
+                    return;
+                }
+                if (m_WaitFrames > 0)
+                {
+                    m_WaitFrames--;
+                    return;
+                }
+                if (!m_Script.MoveNext())
+                {
+                    Game.Exit();
+                    return;
+                }
+                object current = m_Script.Current;
+                if (current is Func<bool>)
+                    m_WaitFor = (Func<bool>)current;
+                else if (current is double)
+                    m_WaitSeconds = (double)current;
+                else if (current is int)
+                    m_WaitFrames = (int)current;
+            }
+            catch (Exception e)
+            {
+                m_Failure = e;
+                Game.Exit();
+            }
+        }
+
+        /// <summary>
+        /// Holds a pad button for a tenth of a second, then lets it go for as long. SDL reads the
+        /// pad between ticks, and a slow tick runs several updates, so presses are timed.
+        /// </summary>
+        public IEnumerable<object> Press(int button)
+        {
+            Pad.SetButton(button, true);
+            yield return 0.1;
+            Pad.SetButton(button, false);
+            yield return 0.1;
+        }
+
+        /// <summary>
+        /// From the start: waits out the splash, then presses Start until the title menu shows,
+        /// and waits for the fade-in, during which the menu takes no input.
+        /// </summary>
+        public IEnumerable<object> ToTitleMenu()
+        {
+            while (Game.m_MenuState != HeightmapCollisionGame.MenuState.Title)
+            {
+                foreach (object step in Press(VirtualController.Start))
+                    yield return step;
+            }
+            yield return (Func<bool>)(() => Get<float>("m_CurFadeTime") <= 0);
+        }
+
+        /// <summary>
+        /// From the start to the ball on the title map by New Game, once the fade-in is over.
+        /// </summary>
+        public IEnumerable<object> ToNewGame()
+        {
+            foreach (object step in ToTitleMenu())
+                yield return step;
+            foreach (object step in Press(VirtualController.A))
+                yield return step;
+            yield return (Func<bool>)(() => Get<float>("m_CurFadeTime") <= 0);
+        }
+
+        public T Get<T>(string field)
+        {
+            return (T)FieldOf(field).GetValue(Game);
+        }
+
+        public void Set(string field, object value)
+        {
+            FieldOf(field).SetValue(Game, value);
+        }
+
+        static FieldInfo FieldOf(string name)
+        {
+            return typeof(HeightmapCollisionGame).GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+        }
+    }
+}
