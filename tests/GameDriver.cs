@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 using HeightmapCollision;
 using VirtualPad;
@@ -66,6 +67,8 @@ namespace HeightmapCollision.Tests
 
         static int Main(string[] args)
         {
+            TextWriter console = Console.Out;
+            Console.SetOut(Output);
             MethodInfo method = Type.GetType(args[0]).GetMethod(args[1], BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             try
             {
@@ -74,9 +77,23 @@ namespace HeightmapCollision.Tests
             }
             catch (Exception e)
             {
-                Console.WriteLine(e);
+                console.WriteLine(Output.ToString());
+                console.WriteLine(e);
                 return 1;
             }
+        }
+
+        /// <summary>
+        /// What the game has written to the console (its message boxes).
+        /// </summary>
+        public static readonly StringWriter Output = new StringWriter();
+
+        /// <summary>
+        /// The save file of player one in saveFolder, as EasyStorage and the game name it.
+        /// </summary>
+        public static string SaveFile(string saveFolder)
+        {
+            return Path.Combine(saveFolder, "Player1", "MazeGame_Save", "MazeGame_gameData");
         }
 
         static void RunHere(Func<GameDriver, IEnumerable<object>> script, string saveFolder)
@@ -144,15 +161,33 @@ namespace HeightmapCollision.Tests
         }
 
         /// <summary>
-        /// Holds a pad button for a tenth of a second, then lets it go for as long. SDL reads the
-        /// pad between ticks, and a slow tick runs several updates, so presses are timed.
+        /// Presses a pad button for two updates once the game sees it, then lets it go. SDL reads
+        /// the pad between ticks, and a slow tick runs several updates in a row.
         /// </summary>
         public IEnumerable<object> Press(int button)
         {
             Pad.SetButton(button, true);
-            yield return 0.1;
+            yield return (Func<bool>)(() => IsPressed(button));
+            yield return 2;
             Pad.SetButton(button, false);
-            yield return 0.1;
+            yield return (Func<bool>)(() => !IsPressed(button));
+            yield return 2;
+        }
+
+        static bool IsPressed(int button)
+        {
+            GamePadState pad = GamePad.GetState(PlayerIndex.One);
+            switch (button)
+            {
+                case VirtualController.A: return pad.Buttons.A == ButtonState.Pressed;
+                case VirtualController.B: return pad.Buttons.B == ButtonState.Pressed;
+                case VirtualController.Back: return pad.Buttons.Back == ButtonState.Pressed;
+                case VirtualController.Start: return pad.Buttons.Start == ButtonState.Pressed;
+                case VirtualController.DPadUp: return pad.DPad.Up == ButtonState.Pressed;
+                case VirtualController.DPadDown: return pad.DPad.Down == ButtonState.Pressed;
+                case VirtualController.DPadLeft: return pad.DPad.Left == ButtonState.Pressed;
+                default: return pad.DPad.Right == ButtonState.Pressed;
+            }
         }
 
         /// <summary>
