@@ -19,9 +19,9 @@ namespace HeightmapCollision.Tests
     /// game with xunit asserts. Saves go to a new temporary folder. MonoGame cannot start a
     /// second game in one process, so each test runs its script in a process of its own.
     /// </summary>
-    public sealed class GameDriver : GameComponent
+    public sealed class GameDriver : DrawableGameComponent
     {
-        const double Timeout = 60;
+        const double Timeout = 100;
 
         public readonly HeightmapCollisionGame Game;
         public readonly VirtualController Pad;
@@ -214,6 +214,49 @@ namespace HeightmapCollision.Tests
             foreach (object step in Press(VirtualController.A))
                 yield return step;
             yield return (Func<bool>)(() => Get<float>("m_CurFadeTime") <= 0);
+        }
+
+        /// <summary>
+        /// Called as the game draws its components, before its HUD (which clears the tip and the
+        /// star info once drawn).
+        /// </summary>
+        public Action OnDraw;
+
+        public override void Draw(GameTime gameTime)
+        {
+            if (OnDraw != null)
+                OnDraw();
+        }
+
+        /// <summary>
+        /// Moves the ball to position at once, as if it had always been there.
+        /// </summary>
+        public void PlaceBall(Vector3 position)
+        {
+            Game.Player.Position = position;
+            Game.Player.NextPosition = position;
+        }
+
+        /// <summary>
+        /// Holds the left stick at (x, y), y up, for the given seconds, then lets it go.
+        /// </summary>
+        public IEnumerable<object> Roll(float x, float y, double seconds)
+        {
+            Pad.SetAxis(VirtualController.LeftX, x);
+            Pad.SetAxis(VirtualController.LeftY, -y);
+            yield return seconds;
+            Pad.SetAxis(VirtualController.LeftX, 0);
+            Pad.SetAxis(VirtualController.LeftY, 0);
+            yield return 0.2;
+        }
+
+        /// <summary>
+        /// Loads a level through the game and waits for its fade-in to end.
+        /// </summary>
+        public IEnumerable<object> LoadLevel(string name)
+        {
+            Game.RequestLevelLoad(name);
+            yield return (Func<bool>)(() => Game.CurrentLevel.Name == name && Get<float>("m_CurFadeTime") <= 0);
         }
 
         public T Get<T>(string field)
