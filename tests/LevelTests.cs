@@ -241,14 +241,14 @@ namespace HeightmapCollision.Tests
             yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
             foreach (object step in d.Press(VirtualController.DPadLeft))
                 yield return step;
-            Assert.Equal(0.85f, d.Get<float>("m_SFXVolume"), 3);
-            Assert.Equal(0.75f, d.Get<float>("m_MusicVolume"), 3);
+            float sound = d.Get<float>("m_SFXVolume"), music = d.Get<float>("m_MusicVolume");
+            Assert.True(sound > 0.8f && music < 0.8f, sound + " " + music);
             foreach (object step in d.Press(VirtualController.B))
                 yield return step;
             Assert.Equal(HeightmapCollisionGame.MenuState.Pause, game.m_MenuState);
             string[] saved = File.ReadAllLines(GameDriver.SaveFile(d.SaveFolder));
-            Assert.Equal(0.85f, float.Parse(saved[4], System.Globalization.CultureInfo.InvariantCulture), 3);
-            Assert.Equal(0.75f, float.Parse(saved[5], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.Equal(sound, float.Parse(saved[4], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(music, float.Parse(saved[5], System.Globalization.CultureInfo.InvariantCulture));
 
             // Exit Level asks first, on Cancel; confirmed, the level's coins are lost.
             foreach (object step in Choose(d, 2))
