@@ -15,7 +15,8 @@ namespace HeightmapCollision.Tests
     /// <summary>
     /// Runs HeightmapCollisionGame as Program does, with the virtual controller as its first pad and
     /// a script that runs inside the game's update loop: the script yields a condition to wait for
-    /// (Func&lt;bool&gt;), a number of seconds (double) or a number of frames (int), and checks the
+    /// (Func&lt;bool&gt;), a number of seconds (double), a number of frames (int) or a script to run
+    /// first (IEnumerable&lt;object&gt;), and checks the
     /// game with xunit asserts. Saves go to a new temporary folder. MonoGame cannot start a
     /// second game in one process, so each test runs its script in a process of its own.
     /// </summary>
@@ -23,10 +24,10 @@ namespace HeightmapCollision.Tests
     {
         const double Timeout = 100;
 
-        public readonly HeightmapCollisionGame Game;
+        public new readonly HeightmapCollisionGame Game;
         public readonly VirtualController Pad;
         public readonly string SaveFolder;
-        IEnumerator<object> m_Script;
+        Stack<IEnumerator<object>> m_Script = new Stack<IEnumerator<object>>();
         Func<bool> m_WaitFor;
         double m_WaitSeconds;
         int m_WaitFrames;
@@ -38,7 +39,7 @@ namespace HeightmapCollision.Tests
             Game = game;
             SaveFolder = saveFolder;
             Pad = new VirtualController(game);
-            m_Script = script(this).GetEnumerator();
+            m_Script.Push(script(this).GetEnumerator());
         }
 
         /// <summary>
@@ -140,12 +141,23 @@ namespace HeightmapCollision.Tests
                     m_WaitFrames--;
                     return;
                 }
-                if (!m_Script.MoveNext())
+                object current;
+                do
                 {
-                    Game.Exit();
-                    return;
+                    while (!m_Script.Peek().MoveNext())
+                    {
+                        m_Script.Pop();
+                        if (m_Script.Count == 0)
+                        {
+                            Game.Exit();
+                            return;
+                        }
+                    }
+                    current = m_Script.Peek().Current;
+                    if (current is IEnumerable<object>)
+                        m_Script.Push(((IEnumerable<object>)current).GetEnumerator());
                 }
-                object current = m_Script.Current;
+                while (current is IEnumerable<object>);
                 if (current is Func<bool>)
                     m_WaitFor = (Func<bool>)current;
                 else if (current is double)
@@ -198,8 +210,7 @@ namespace HeightmapCollision.Tests
         {
             while (Game.m_MenuState != HeightmapCollisionGame.MenuState.Title)
             {
-                foreach (object step in Press(VirtualController.Start))
-                    yield return step;
+                yield return Press(VirtualController.Start);
             }
             yield return (Func<bool>)(() => Get<float>("m_CurFadeTime") <= 0);
         }
@@ -209,10 +220,8 @@ namespace HeightmapCollision.Tests
         /// </summary>
         public IEnumerable<object> ToNewGame()
         {
-            foreach (object step in ToTitleMenu())
-                yield return step;
-            foreach (object step in Press(VirtualController.A))
-                yield return step;
+            yield return ToTitleMenu();
+            yield return Press(VirtualController.A);
             yield return (Func<bool>)(() => Get<float>("m_CurFadeTime") <= 0);
         }
 

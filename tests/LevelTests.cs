@@ -33,8 +33,7 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> LevelFiles(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
             Assert.Equal(new[] { "Portal", "Portal", "Portal", "Portal" }, Kinds(game));
             Assert.Equal(new[] { "Level01", "Level02", "Level03", "Level20" }, game.CurrentLevel.m_Objects.Select(o => o.Tag));
@@ -43,28 +42,22 @@ namespace HeightmapCollision.Tests
             Assert.NotEqual(0, terrain.GetHeight(new Vector3(0, 0, 320)));
 
             // Big coins only once they are bought.
-            foreach (object step in d.LoadLevel("Level01"))
-                yield return step;
+            yield return d.LoadLevel("Level01");
             Assert.Equal(new[] { "Coin", "Coin", "Coin", "DoorKey", "Door", "Goal" }, Kinds(game));
             Assert.Equal(new[] { "blue", "blue" }, game.CurrentLevel.m_Objects.OfType<MazeObject>().Where(o => o is Door || o is DoorKey).Select(o => o.Tag));
             game.Player.ApplyItem(game.ShopItems[9]);
-            foreach (object step in d.LoadLevel("Level01"))
-                yield return step;
+            yield return d.LoadLevel("Level01");
             Assert.Equal(new[] { "Coin", "Coin", "Coin", "BigCoin", "DoorKey", "Door", "Goal" }, Kinds(game));
 
-            foreach (object step in d.LoadLevel("Level02"))
-                yield return step;
+            yield return d.LoadLevel("Level02");
             Assert.Equal(new[] { "DoorKey", "Door", "Lava", "Goal" }, Kinds(game));
             Assert.Equal("red", Find<Door>(game).Tag);
-            foreach (object step in d.LoadLevel("Level03"))
-                yield return step;
+            yield return d.LoadLevel("Level03");
             Assert.Equal(new[] { "Coin", "Star", "DoorKey", "Door", "Goal" }, Kinds(game));
             Assert.Equal("yellow", Find<Door>(game).Tag);
-            foreach (object step in d.LoadLevel("Level20"))
-                yield return step;
+            yield return d.LoadLevel("Level20");
             Assert.Equal(new[] { "Hammer", "Bronty", "Princess" }, Kinds(game));
-            foreach (object step in d.LoadLevel("Credits"))
-                yield return step;
+            yield return d.LoadLevel("Credits");
             Assert.True(game.IsCredits);
             Assert.Equal(2, game.CurrentLevel.m_Objects.Count);
         }
@@ -77,16 +70,14 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> LevelObjects(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
             PlayerBall ball = game.Player;
 
             // Coins come to the ball within the magnet radius and count twice with W-Coins.
             ball.ApplyItem(game.ShopItems[7]);
             ball.ApplyItem(game.ShopItems[9]);
-            foreach (object step in d.LoadLevel("Level01"))
-                yield return step;
+            yield return d.LoadLevel("Level01");
             MazeObject far = game.CurrentLevel.m_Objects[1];
             Vector3 farStart = far.Position;
             d.Pad.SetAxis(VirtualController.LeftY, -1);
@@ -101,20 +92,17 @@ namespace HeightmapCollision.Tests
             // The coin total stops at 9999.
             ball.Coins = 9998;
             d.PlaceBall(new Vector3(100, 5, 30));
-            foreach (object step in d.Roll(0, 1, 0.4))
-                yield return step;
+            yield return d.Roll(0, 1, 0.4);
             Assert.False(Find<BigCoin>(game).IsAlive);
             Assert.Equal(9999, ball.Coins);
 
             // A door without its key bounces the ball; with it, the door opens and takes the key.
             d.PlaceBall(new Vector3(0, 5, -110));
-            foreach (object step in d.Roll(0, 1, 0.6))
-                yield return step;
+            yield return d.Roll(0, 1, 0.6);
             Assert.True(ball.Position.Z > -140, "went into the door: " + ball.Position);
             Assert.True(Find<Door>(game).IsAlive);
             d.PlaceBall(new Vector3(-100, 5, 30));
-            foreach (object step in d.Roll(0, 1, 0.3))
-                yield return step;
+            yield return d.Roll(0, 1, 0.3);
             DoorKey key = Find<DoorKey>(game);
             Assert.Same(key, ball.HeldItem);
             d.PlaceBall(new Vector3(0, 5, -110));
@@ -128,19 +116,15 @@ namespace HeightmapCollision.Tests
             Assert.Null(ball.HeldItem);
 
             // Lava bounces the ball, unless it owns Lava Boots.
-            foreach (object step in d.LoadLevel("Level02"))
-                yield return step;
-            foreach (object step in d.Roll(1, 0, 1.2))
-                yield return step;
+            yield return d.LoadLevel("Level02");
+            yield return d.Roll(1, 0, 1.2);
             Assert.InRange(ball.Position.X, 90, 126);
             ball.ApplyItem(game.ShopItems[11]);
-            foreach (object step in d.Roll(1, 0, 1.0))
-                yield return step;
+            yield return d.Roll(1, 0, 1.0);
             Assert.True(ball.Position.X > 175, "kept off the lava: " + ball.Position);
 
             // A star pauses the ball, is saved at once and does not come back.
-            foreach (object step in d.LoadLevel("Level03"))
-                yield return step;
+            yield return d.LoadLevel("Level03");
             d.PlaceBall(new Vector3(0, 5, -70));
             d.Pad.SetAxis(VirtualController.LeftY, -1);
             yield return (Func<bool>)(() => !Find<Star>(game).IsAlive);
@@ -152,15 +136,12 @@ namespace HeightmapCollision.Tests
             d.Pad.SetAxis(VirtualController.LeftY, 0);
             Assert.True(game.StarsCleared[0]);
             Assert.StartsWith("True|", File.ReadAllLines(GameDriver.SaveFile(d.SaveFolder))[3]);
-            foreach (object step in d.LoadLevel("Level03"))
-                yield return step;
+            yield return d.LoadLevel("Level03");
             Assert.Empty(game.CurrentLevel.m_Objects.OfType<Star>());
 
             // The hammer is carried ahead of the ball.
-            foreach (object step in d.LoadLevel("Level20"))
-                yield return step;
-            foreach (object step in d.Roll(0, 1, 0.4))
-                yield return step;
+            yield return d.LoadLevel("Level20");
+            yield return d.Roll(0, 1, 0.4);
             Hammer hammer = Find<Hammer>(game);
             Assert.Same(hammer, ball.HeldItem);
             Assert.InRange(Vector3.Distance(hammer.Position, ball.Position), 10, 15);
@@ -174,16 +155,13 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Goal(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
-            foreach (object step in d.LoadLevel("Level01"))
-                yield return step;
+            yield return d.LoadLevel("Level01");
             game.Player.Coins = 7;
             // Past the door, below the goal at (0, 5, -250).
             d.PlaceBall(new Vector3(0, 5, -200));
-            foreach (object step in d.Roll(0, 1, 0.3))
-                yield return step;
+            yield return d.Roll(0, 1, 0.3);
             yield return (Func<bool>)(() => game.CurrentLevel.Name == "Title");
             Assert.True(game.IsLevelCleared("Level01"));
             Assert.Equal(7, game.Player.Coins);
@@ -197,11 +175,9 @@ namespace HeightmapCollision.Tests
             while (menu.m_CurActive != entry)
             {
                 yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-                foreach (object step in d.Press(VirtualController.DPadDown))
-                    yield return step;
+                yield return d.Press(VirtualController.DPadDown);
             }
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
         }
 
         [Fact]
@@ -212,60 +188,46 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Pause(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
-            foreach (object step in d.LoadLevel("Level01"))
-                yield return step;
+            yield return d.LoadLevel("Level01");
             game.m_LastCoinCount = 3;
             game.Player.Coins = 10;
 
-            foreach (object step in d.Press(VirtualController.Start))
-                yield return step;
+            yield return d.Press(VirtualController.Start);
             Assert.Equal(HeightmapCollisionGame.MenuState.Pause, game.m_MenuState);
-            foreach (object step in Choose(d, 0))
-                yield return step;
+            yield return Choose(d, 0);
             Assert.Equal(HeightmapCollisionGame.MenuState.None, game.m_MenuState);
 
             // Settings: right raises the selected volume; Back saves them.
-            foreach (object step in d.Press(VirtualController.Start))
-                yield return step;
-            foreach (object step in Choose(d, 1))
-                yield return step;
+            yield return d.Press(VirtualController.Start);
+            yield return Choose(d, 1);
             Assert.Equal(HeightmapCollisionGame.MenuState.Settings, game.m_MenuState);
-            foreach (object step in d.Press(VirtualController.DPadRight))
-                yield return step;
+            yield return d.Press(VirtualController.DPadRight);
             yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-            foreach (object step in d.Press(VirtualController.DPadDown))
-                yield return step;
+            yield return d.Press(VirtualController.DPadDown);
             yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-            foreach (object step in d.Press(VirtualController.DPadLeft))
-                yield return step;
+            yield return d.Press(VirtualController.DPadLeft);
             float sound = d.Get<float>("m_SFXVolume"), music = d.Get<float>("m_MusicVolume");
             Assert.True(sound > 0.8f && music < 0.8f, sound + " " + music);
-            foreach (object step in d.Press(VirtualController.B))
-                yield return step;
+            yield return d.Press(VirtualController.B);
             Assert.Equal(HeightmapCollisionGame.MenuState.Pause, game.m_MenuState);
             string[] saved = File.ReadAllLines(GameDriver.SaveFile(d.SaveFolder));
             Assert.Equal(sound, float.Parse(saved[4], System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal(music, float.Parse(saved[5], System.Globalization.CultureInfo.InvariantCulture));
 
             // Exit Level asks first, on Cancel; confirmed, the level's coins are lost.
-            foreach (object step in Choose(d, 2))
-                yield return step;
+            yield return Choose(d, 2);
             Assert.Equal(HeightmapCollisionGame.MenuState.ExitConfirm, game.m_MenuState);
             Assert.Equal(1, d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[game.m_MenuState].m_CurActive);
-            foreach (object step in Choose(d, 0))
-                yield return step;
+            yield return Choose(d, 0);
             yield return (Func<bool>)(() => game.CurrentLevel.Name == "Title" && d.Get<float>("m_CurFadeTime") <= 0);
             Assert.Equal(3, game.Player.Coins);
 
             // On the title map the entry reads Exit Game and goes back to "Press Start".
-            foreach (object step in d.Press(VirtualController.Start))
-                yield return step;
+            yield return d.Press(VirtualController.Start);
             Assert.Equal("Exit Game", d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[HeightmapCollisionGame.MenuState.Pause].m_Entries[2].m_String);
-            foreach (object step in Choose(d, 2))
-                yield return step;
+            yield return Choose(d, 2);
             yield return (Func<bool>)(() => game.AwaitingStartPress);
         }
 
@@ -277,19 +239,16 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Ending(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
             PlayerBall ball = game.Player;
             for (int i = 0; i < game.StarsCleared.Length; i++)
                 game.StarsCleared[i] = true;
-            foreach (object step in d.LoadLevel("Level20"))
-                yield return step;
+            yield return d.LoadLevel("Level20");
 
             // Without the hammer the monster (Z -255 to -105) bounces the ball.
             d.PlaceBall(new Vector3(100, 5, -80));
-            foreach (object step in d.Roll(0, 1, 0.8))
-                yield return step;
+            yield return d.Roll(0, 1, 0.8);
             Assert.True(ball.Position.Z > -105, "passed the monster: " + ball.Position);
             Assert.True(Find<Bronty>(game).IsAlive);
 
@@ -311,14 +270,12 @@ namespace HeightmapCollision.Tests
             // At the last credit a button ends them; each unlock notice waits for a button.
             MazeCredits credits = d.Get<MazeCredits>("m_Credits");
             typeof(MazeCredits).GetField("m_CurGroup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(credits, 5);
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             Assert.True(game.IsNotifying);
             for (int notice = 0; notice < 2; notice++)
             {
                 yield return 0.5;
-                foreach (object step in d.Press(VirtualController.A))
-                    yield return step;
+                yield return d.Press(VirtualController.A);
             }
             yield return (Func<bool>)(() => game.AwaitingStartPress && game.CurrentLevel.Name == "Title");
             Assert.False(game.IsCredits);
@@ -332,8 +289,7 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> SignOut(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             Gamer.SignedInGamers[PlayerIndex.One].SignOut();
             yield return (Func<bool>)(() => d.Game.AwaitingStartPress);
             Assert.Contains("Profile Signed Out", GameDriver.Output.ToString());

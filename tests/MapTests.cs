@@ -30,19 +30,16 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Trial(GameDriver d)
         {
-            foreach (object step in d.ToTitleMenu())
-                yield return step;
+            yield return d.ToTitleMenu();
             Menu menu = d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[HeightmapCollisionGame.MenuState.Title];
             // Down skips the disabled Continue.
             foreach (int entry in new[] { 2, 3 })
             {
                 yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-                foreach (object step in d.Press(VirtualController.DPadDown))
-                    yield return step;
+                yield return d.Press(VirtualController.DPadDown);
                 Assert.Equal(entry, menu.m_CurActive);
             }
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             Assert.Contains("Trial Mode", GameDriver.Output.ToString());
 
             // Paid, the menu drops its Purchase entry.
@@ -52,13 +49,11 @@ namespace HeightmapCollision.Tests
             Assert.Equal(0, menu.m_CurActive);
             SetTrialMode(true);
 
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             GameDriver.Output.GetStringBuilder().Clear();
             // The trial door covers X 50 to 102 and Z 217 to 267.
             d.PlaceBall(new Vector3(76, 5, 190));
-            foreach (object step in d.Roll(0, -1, 1.0))
-                yield return step;
+            yield return d.Roll(0, -1, 1.0);
             Assert.InRange(d.Game.Player.Position.Z, 190, 217);
             Assert.Contains("Trial Mode", GameDriver.Output.ToString());
         }
@@ -71,22 +66,18 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Rolling(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             PlayerBall ball = d.Game.Player;
             d.PlaceBall(new Vector3(0, 5, -220));
-            foreach (object step in d.Roll(1, 0, 0.3))
-                yield return step;
+            yield return d.Roll(1, 0, 0.3);
             Assert.True(ball.Position.X > 20, "rolled right: " + ball.Position);
             Assert.Equal(-220, ball.Position.Z, 1);
 
             // The heightmap's wall stops it.
-            foreach (object step in d.Roll(1, 0, 2.5))
-                yield return step;
+            yield return d.Roll(1, 0, 2.5);
             float x = ball.Position.X;
             Assert.InRange(x, 250, 300);
-            foreach (object step in d.Roll(1, 0, 0.5))
-                yield return step;
+            yield return d.Roll(1, 0, 0.5);
             Assert.Equal(x, ball.Position.X);
 
             // The right stick zooms, between 0 and MaxZoom (0.5 at zoom level 1, 1 at level 5).
@@ -110,17 +101,14 @@ namespace HeightmapCollision.Tests
             {
                 yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
                 int row = d.Get<int>("m_CurItem") / 5;
-                foreach (object step in d.Press(row != item / 5 ? VirtualController.DPadDown : VirtualController.DPadRight))
-                    yield return step;
+                yield return d.Press(row != item / 5 ? VirtualController.DPadDown : VirtualController.DPadRight);
             }
         }
 
         static IEnumerable<object> Buy(GameDriver d, int item)
         {
-            foreach (object step in SelectItem(d, item))
-                yield return step;
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return SelectItem(d, item);
+            yield return d.Press(VirtualController.A);
         }
 
         [Fact]
@@ -131,72 +119,61 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Shop(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
             ShopItem[] items = game.ShopItems;
             game.Player.Coins = 1000;
             // In front of the counter.
             d.PlaceBall(new Vector3(-78, 5, -135));
             yield return 0.2;
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             Assert.Equal(HeightmapCollisionGame.MenuState.Store, game.m_MenuState);
 
             // A suit: bought, then worn.
-            foreach (object step in Buy(d, 0))
-                yield return step;
+            yield return Buy(d, 0);
             Assert.True(items[0].m_Purchased);
             Assert.Equal(950, game.Player.Coins);
             Assert.Equal(0, game.m_CurrentSuit);
             Assert.Same(items[0].m_Suit, game.Player.Texture);
 
             // The Shop Keep Suit wins a quarter off.
-            foreach (object step in Buy(d, 3))
-                yield return step;
+            yield return Buy(d, 3);
             Assert.Equal(850, game.Player.Coins);
             Assert.Equal(3, game.m_CurrentSuit);
             Assert.Equal(262, items[7].Price);
 
             // Not enough coins.
             game.Player.Coins = 10;
-            foreach (object step in Buy(d, 11))
-                yield return step;
+            yield return Buy(d, 11);
             Assert.False(items[11].m_Purchased);
             Assert.Equal(10, game.Player.Coins);
             Assert.StartsWith("Sorry, you don't have enough money", d.Get<string>("m_ShopSpeech"));
 
             // A levelled item goes up a level and costs more; at level 5 it is sold out.
             game.Player.Coins = 5000;
-            foreach (object step in Buy(d, 8))
-                yield return step;
+            yield return Buy(d, 8);
             Assert.Equal(2, game.Player.SpeedBoostLevel);
             Assert.Equal(5000 - 75, game.Player.Coins);
             Assert.False(items[8].m_Purchased);
             Assert.Equal(225, items[8].Price);
             game.Player.SpeedBoostLevel = 4;
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             Assert.Equal(5, game.Player.SpeedBoostLevel);
             Assert.True(items[8].m_Purchased);
 
             // The style keys: Normal is owned; Neo is locked until the ending unlocks it.
-            foreach (object step in Buy(d, 13))
-                yield return step;
+            yield return Buy(d, 13);
             Assert.StartsWith("Sorry, that item is not available yet", d.Get<string>("m_ShopSpeech"));
             Assert.Equal(1, d.Get<int>("bloomSettingsIndex"));
             d.Set("m_StyleUnlocked_Neo", true);
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             Assert.Same(BloomPostprocess.BloomSettings.PresetSettings[2], d.Get<BloomPostprocess.BloomComponent>("bloom").Settings);
-            foreach (object step in Buy(d, 12))
-                yield return step;
+            yield return Buy(d, 12);
             Assert.Same(BloomPostprocess.BloomSettings.PresetSettings[1], d.Get<BloomPostprocess.BloomComponent>("bloom").Settings);
 
             // Leaving saves and banks the coins.
             int coins = game.Player.Coins;
-            foreach (object step in d.Press(VirtualController.B))
-                yield return step;
+            yield return d.Press(VirtualController.B);
             Assert.Equal(HeightmapCollisionGame.MenuState.None, game.m_MenuState);
             Assert.Equal(coins, game.m_LastCoinCount);
             string[] saved = File.ReadAllLines(GameDriver.SaveFile(d.SaveFolder));
@@ -213,20 +190,17 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Portals(GameDriver d)
         {
-            foreach (object step in d.ToNewGame())
-                yield return step;
+            yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
             // Level01's portal stands at (200, 5, -100): touching it loads the level.
             d.PlaceBall(new Vector3(140, 5, -100));
-            foreach (object step in d.Roll(1, 0, 0.5))
-                yield return step;
+            yield return d.Roll(1, 0, 0.5);
             yield return (Func<bool>)(() => game.CurrentLevel.Name == "Level01");
             Assert.Same(d.Get<Song>("m_LevelSong_Bubbly"), MediaPlayer.Queue.ActiveSong);
 
             // Level03 cleared: its portal shows the level's stars and waits for A.
             d.Get<List<string>>("m_ClearedLevels").Add("Level03");
-            foreach (object step in d.LoadLevel("Title"))
-                yield return step;
+            yield return d.LoadLevel("Title");
             Assert.Same(d.Get<Song>("m_MainSong"), MediaPlayer.Queue.ActiveSong);
             int starsPossible = 0;
             string tip = "";
@@ -240,8 +214,7 @@ namespace HeightmapCollision.Tests
             Assert.Equal("Title", game.CurrentLevel.Name);
             Assert.Equal(1, starsPossible);
             Assert.Contains("to enter level", tip);
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             yield return (Func<bool>)(() => game.CurrentLevel.Name == "Level03");
             Assert.Same(d.Get<Song>("m_LevelSong_Happy"), MediaPlayer.Queue.ActiveSong);
         }

@@ -54,8 +54,7 @@ namespace HeightmapCollision.Tests
         static IEnumerable<object> WithoutSave(GameDriver d)
         {
             Assert.True(d.Game.AwaitingStartPress);
-            foreach (object step in d.ToTitleMenu())
-                yield return step;
+            yield return d.ToTitleMenu();
             Menu menu = TitleMenu(d);
             Assert.Equal(new[] { "New Game", " Continue", "Quit Game", " Purchase" }, menu.m_Entries.Select(e => e.m_String));
             Assert.False(menu.m_Entries[1].Enabled);
@@ -63,8 +62,7 @@ namespace HeightmapCollision.Tests
             Assert.NotNull(Global.SaveDevice);
 
             // B goes back to "Press Start" and drops the save device.
-            foreach (object step in d.Press(VirtualController.B))
-                yield return step;
+            yield return d.Press(VirtualController.B);
             Assert.True(d.Game.AwaitingStartPress);
             Assert.Equal(HeightmapCollisionGame.MenuState.None, d.Game.m_MenuState);
             Assert.Null(Global.SaveDevice);
@@ -78,14 +76,12 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Continue(GameDriver d)
         {
-            foreach (object step in d.ToTitleMenu())
-                yield return step;
+            yield return d.ToTitleMenu();
             Menu menu = TitleMenu(d);
             Assert.True(menu.m_Entries[1].Enabled);
             Assert.Equal(1, menu.m_CurActive);
 
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.A);
             HeightmapCollisionGame game = d.Game;
             Assert.Equal(HeightmapCollisionGame.MenuState.None, game.m_MenuState);
             Assert.Equal("Title", game.CurrentLevel.Name);
@@ -118,8 +114,7 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> CorruptSave(GameDriver d)
         {
-            foreach (object step in d.ToTitleMenu())
-                yield return step;
+            yield return d.ToTitleMenu();
             Assert.Contains("Save Data Error", GameDriver.Output.ToString());
             Assert.False(TitleMenu(d).m_Entries[1].Enabled);
             Assert.Equal(0, TitleMenu(d).m_CurActive);
@@ -133,13 +128,10 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> NewGame(GameDriver d)
         {
-            foreach (object step in d.ToTitleMenu())
-                yield return step;
+            yield return d.ToTitleMenu();
             // The cursor starts on Continue: up to New Game.
-            foreach (object step in d.Press(VirtualController.DPadUp))
-                yield return step;
-            foreach (object step in d.Press(VirtualController.A))
-                yield return step;
+            yield return d.Press(VirtualController.DPadUp);
+            yield return d.Press(VirtualController.A);
             HeightmapCollisionGame game = d.Game;
             Assert.Equal("Title", game.CurrentLevel.Name);
             Assert.Equal(HeightmapCollisionGame.MenuState.None, game.m_MenuState);
@@ -173,10 +165,8 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> QuitGame(GameDriver d)
         {
-            foreach (object step in d.ToTitleMenu())
-                yield return step;
-            foreach (object step in d.Press(VirtualController.DPadDown))
-                yield return step;
+            yield return d.ToTitleMenu();
+            yield return d.Press(VirtualController.DPadDown);
             Assert.Equal(2, TitleMenu(d).m_CurActive);
             d.Pad.SetButton(VirtualController.A, true);
             // Quit Game exits the game: the script ends with it.

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace Particle3DSample
 {
@@ -49,10 +50,10 @@ namespace Particle3DSample
             particles = new ParticleVertex[settings.MaxParticles * 4];
             for (int i = 0; i < settings.MaxParticles; i++)
             {
-                particles[i * 4 + 0].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-1, -1);
-                particles[i * 4 + 1].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(1, -1);
-                particles[i * 4 + 2].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(1, 1);
-                particles[i * 4 + 3].Corner = new Microsoft.Xna.Framework.Graphics.PackedVector.Short2(-1, 1);
+                particles[i * 4 + 0].Corner = new Short2(-1, -1);
+                particles[i * 4 + 1].Corner = new Short2(1, -1);
+                particles[i * 4 + 2].Corner = new Short2(1, 1);
+                particles[i * 4 + 3].Corner = new Short2(-1, 1);
             }
             vertexBuffer = new DynamicVertexBuffer(GraphicsDevice, ParticleVertex.VertexDeclaration, particles.Length, BufferUsage.WriteOnly);
 
