@@ -1,11 +1,13 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
 
 namespace Particle3DSample
 {
     /// <summary>
-    /// How one particle system looks and moves. Loaded from content (Content/Particles/*.xml
-    /// through the pipeline's ParticleSettingsContent, whose fields match these in order).
+    /// How one particle system looks and moves. The content pipeline compiles this class too, to
+    /// read Content/Particles/*.xml, and writes it for the game's own copy.
     /// </summary>
+    [ContentSerializerRuntimeType("Particle3DSample.ParticleSettings, HeightmapCollision")]
     public class ParticleSettings
     {
         public string TextureName;
