@@ -186,6 +186,15 @@ namespace HeightmapCollision.Tests
             yield return 2;
         }
 
+        /// <summary>
+        /// Presses a D-pad button once the menus' repeat delay has run out, so that it moves them.
+        /// </summary>
+        public IEnumerable<object> Move(int button)
+        {
+            yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
+            yield return Press(button);
+        }
+
         static bool IsPressed(int button)
         {
             GamePadState pad = GamePad.GetState(PlayerIndex.One);
@@ -253,10 +262,24 @@ namespace HeightmapCollision.Tests
         {
             Pad.SetAxis(VirtualController.LeftX, x);
             Pad.SetAxis(VirtualController.LeftY, -y);
+            yield return (Func<bool>)(() => GamePad.GetState(PlayerIndex.One).ThumbSticks.Left != Vector2.Zero);
             yield return seconds;
             Pad.SetAxis(VirtualController.LeftX, 0);
             Pad.SetAxis(VirtualController.LeftY, 0);
-            yield return 0.2;
+            yield return (Func<bool>)(() => GamePad.GetState(PlayerIndex.One).ThumbSticks.Left == Vector2.Zero);
+            yield return 2;
+        }
+
+        /// <summary>
+        /// Moves the open menu's cursor down to the entry (a held press may move it twice, so
+        /// it goes round until it is there), then accepts it with A.
+        /// </summary>
+        public IEnumerable<object> Choose(int entry)
+        {
+            Menu menu = Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[Game.m_MenuState];
+            while (menu.m_CurActive != entry)
+                yield return Move(VirtualController.DPadDown);
+            yield return Press(VirtualController.A);
         }
 
         /// <summary>

@@ -110,7 +110,8 @@ namespace HeightmapCollision.Tests
 
         static IEnumerable<object> Bloom(GameDriver d)
         {
-            yield return 1;
+            // Until the window has taken the game's size, the back buffer is smaller.
+            yield return 1.0;
             HeightmapCollisionGame game = d.Game;
             GraphicsDevice device = game.GraphicsDevice;
             BloomComponent bloom = d.Get<BloomComponent>("bloom");

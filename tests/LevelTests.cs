@@ -141,9 +141,12 @@ namespace HeightmapCollision.Tests
 
             // The hammer is carried ahead of the ball.
             yield return d.LoadLevel("Level20");
-            yield return d.Roll(0, 1, 0.4);
             Hammer hammer = Find<Hammer>(game);
-            Assert.Same(hammer, ball.HeldItem);
+            d.Pad.SetAxis(VirtualController.LeftY, -1);
+            yield return (Func<bool>)(() => ball.HeldItem == hammer);
+            d.Pad.SetAxis(VirtualController.LeftY, 0);
+            yield return 0.3;
+            Assert.True(hammer.IsAlive);
             Assert.InRange(Vector3.Distance(hammer.Position, ball.Position), 10, 15);
         }
 
@@ -168,18 +171,6 @@ namespace HeightmapCollision.Tests
             Assert.Equal("|Level01|", File.ReadAllLines(GameDriver.SaveFile(d.SaveFolder))[1]);
         }
 
-        static IEnumerable<object> Choose(GameDriver d, int entry)
-        {
-            HeightmapCollisionGame game = d.Game;
-            Menu menu = d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[game.m_MenuState];
-            while (menu.m_CurActive != entry)
-            {
-                yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-                yield return d.Press(VirtualController.DPadDown);
-            }
-            yield return d.Press(VirtualController.A);
-        }
-
         [Fact]
         public void PauseResumesChangesTheVolumesAndExits()
         {
@@ -196,18 +187,16 @@ namespace HeightmapCollision.Tests
 
             yield return d.Press(VirtualController.Start);
             Assert.Equal(HeightmapCollisionGame.MenuState.Pause, game.m_MenuState);
-            yield return Choose(d, 0);
+            yield return d.Choose(0);
             Assert.Equal(HeightmapCollisionGame.MenuState.None, game.m_MenuState);
 
             // Settings: right raises the selected volume; Back saves them.
             yield return d.Press(VirtualController.Start);
-            yield return Choose(d, 1);
+            yield return d.Choose(1);
             Assert.Equal(HeightmapCollisionGame.MenuState.Settings, game.m_MenuState);
             yield return d.Press(VirtualController.DPadRight);
-            yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-            yield return d.Press(VirtualController.DPadDown);
-            yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-            yield return d.Press(VirtualController.DPadLeft);
+            yield return d.Move(VirtualController.DPadDown);
+            yield return d.Move(VirtualController.DPadLeft);
             float sound = d.Get<float>("m_SFXVolume"), music = d.Get<float>("m_MusicVolume");
             Assert.True(sound > 0.8f && music < 0.8f, sound + " " + music);
             yield return d.Press(VirtualController.B);
@@ -217,17 +206,19 @@ namespace HeightmapCollision.Tests
             Assert.Equal(music, float.Parse(saved[5], System.Globalization.CultureInfo.InvariantCulture));
 
             // Exit Level asks first, on Cancel; confirmed, the level's coins are lost.
-            yield return Choose(d, 2);
+            yield return d.Choose(2);
             Assert.Equal(HeightmapCollisionGame.MenuState.ExitConfirm, game.m_MenuState);
             Assert.Equal(1, d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[game.m_MenuState].m_CurActive);
-            yield return Choose(d, 0);
+            yield return d.Choose(0);
             yield return (Func<bool>)(() => game.CurrentLevel.Name == "Title" && d.Get<float>("m_CurFadeTime") <= 0);
             Assert.Equal(3, game.Player.Coins);
 
             // On the title map the entry reads Exit Game and goes back to "Press Start".
             yield return d.Press(VirtualController.Start);
+            // The pause menu names the entry as it draws.
+            yield return 0.3;
             Assert.Equal("Exit Game", d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[HeightmapCollisionGame.MenuState.Pause].m_Entries[2].m_String);
-            yield return Choose(d, 2);
+            yield return d.Choose(2);
             yield return (Func<bool>)(() => game.AwaitingStartPress);
         }
 

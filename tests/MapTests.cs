@@ -32,14 +32,7 @@ namespace HeightmapCollision.Tests
         {
             yield return d.ToTitleMenu();
             Menu menu = d.Get<Dictionary<HeightmapCollisionGame.MenuState, Menu>>("m_Menus")[HeightmapCollisionGame.MenuState.Title];
-            // Down skips the disabled Continue.
-            foreach (int entry in new[] { 2, 3 })
-            {
-                yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
-                yield return d.Press(VirtualController.DPadDown);
-                Assert.Equal(entry, menu.m_CurActive);
-            }
-            yield return d.Press(VirtualController.A);
+            yield return d.Choose(3);
             Assert.Contains("Trial Mode", GameDriver.Output.ToString());
 
             // Paid, the menu drops its Purchase entry.
@@ -82,13 +75,16 @@ namespace HeightmapCollision.Tests
 
             // The right stick zooms, between 0 and MaxZoom (0.5 at zoom level 1, 1 at level 5).
             d.Pad.SetAxis(VirtualController.RightY, -1);
-            yield return 1.5;
+            yield return (Func<bool>)(() => d.Get<float>("m_CamT") == 0);
+            yield return 0.3;
             Assert.Equal(0f, d.Get<float>("m_CamT"));
             d.Pad.SetAxis(VirtualController.RightY, 1);
-            yield return 1.5;
+            yield return (Func<bool>)(() => d.Get<float>("m_CamT") == 0.5f);
+            yield return 0.3;
             Assert.Equal(0.5f, d.Get<float>("m_CamT"));
             d.Game.ZoomLevel = 5;
-            yield return 1.5;
+            yield return (Func<bool>)(() => d.Get<float>("m_CamT") == 1);
+            yield return 0.3;
             Assert.Equal(1f, d.Get<float>("m_CamT"));
         }
 
@@ -99,9 +95,8 @@ namespace HeightmapCollision.Tests
         {
             while (d.Get<int>("m_CurItem") != item)
             {
-                yield return (Func<bool>)(() => HeightmapCollisionGame.m_CurDPadDelay <= 0);
                 int row = d.Get<int>("m_CurItem") / 5;
-                yield return d.Press(row != item / 5 ? VirtualController.DPadDown : VirtualController.DPadRight);
+                yield return d.Move(row != item / 5 ? VirtualController.DPadDown : VirtualController.DPadRight);
             }
         }
 

@@ -129,9 +129,9 @@ namespace HeightmapCollision.Tests
         static IEnumerable<object> NewGame(GameDriver d)
         {
             yield return d.ToTitleMenu();
-            // The cursor starts on Continue: up to New Game.
-            yield return d.Press(VirtualController.DPadUp);
-            yield return d.Press(VirtualController.A);
+            // The cursor starts on Continue.
+            Assert.Equal(1, TitleMenu(d).m_CurActive);
+            yield return d.Choose(0);
             HeightmapCollisionGame game = d.Game;
             Assert.Equal("Title", game.CurrentLevel.Name);
             Assert.Equal(HeightmapCollisionGame.MenuState.None, game.m_MenuState);
@@ -166,10 +166,8 @@ namespace HeightmapCollision.Tests
         static IEnumerable<object> QuitGame(GameDriver d)
         {
             yield return d.ToTitleMenu();
-            yield return d.Press(VirtualController.DPadDown);
-            Assert.Equal(2, TitleMenu(d).m_CurActive);
-            d.Pad.SetButton(VirtualController.A, true);
             // Quit Game exits the game: the script ends with it.
+            yield return d.Choose(2);
             yield return 5.0;
             Assert.Fail("The game did not exit");
         }
