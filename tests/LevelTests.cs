@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 using HeightmapCollision;
 using VirtualPad;
@@ -51,15 +52,18 @@ namespace HeightmapCollision.Tests
 
             yield return d.LoadLevel("Level02");
             Assert.Equal(new[] { "DoorKey", "Door", "Lava", "Goal" }, Kinds(game));
+            Assert.Same(d.Get<Song>("m_LevelSong_Dark"), MediaPlayer.Queue.ActiveSong);
             Assert.Equal("red", Find<Door>(game).Tag);
             yield return d.LoadLevel("Level03");
             Assert.Equal(new[] { "Coin", "Star", "DoorKey", "Door", "Goal" }, Kinds(game));
             Assert.Equal("yellow", Find<Door>(game).Tag);
             yield return d.LoadLevel("Level20");
             Assert.Equal(new[] { "Hammer", "Bronty", "Princess" }, Kinds(game));
+            Assert.Same(d.Get<Song>("m_LevelSong_Final"), MediaPlayer.Queue.ActiveSong);
             yield return d.LoadLevel("Credits");
             Assert.True(game.IsCredits);
             Assert.Equal(2, game.CurrentLevel.m_Objects.Count);
+            yield return (Func<bool>)(() => MediaPlayer.Queue.ActiveSong == d.Get<Song>("m_CreditsSong"));
         }
 
         [Fact]
