@@ -13,7 +13,7 @@ namespace EasyStorage
 {
     public delegate void FileAction(Stream stream);
 
-    public enum Language { English, French, German, Italian, Japanese, Spanish }
+    public enum Language { English }
 
     public enum SaveDeviceEventResponse { Nothing, Prompt, Force }
 
@@ -24,14 +24,11 @@ namespace EasyStorage
 
     public static class EasyStorageSettings
     {
-        static Language[] supportedLanguages;
-
         /// <summary>
-        /// Kept for the prompts, which this replacement does not show.
+        /// The languages of the device prompts, which this replacement does not show.
         /// </summary>
         public static void SetSupportedLanguages(params Language[] languages)
         {
-            supportedLanguages = languages;
         }
     }
 
