@@ -195,6 +195,18 @@ namespace HeightmapCollision.Tests
             yield return Press(button);
         }
 
+        /// <summary>
+        /// Holds a key down or lets it go, as SDL's key events do for MonoGame's keyboard.
+        /// </summary>
+        public static void SetKey(Keys key, bool down)
+        {
+            List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            if (down)
+                keys.Add(key);
+            else
+                keys.Remove(key);
+        }
+
         static bool IsPressed(int button)
         {
             GamePadState pad = GamePad.GetState(PlayerIndex.One);

@@ -80,6 +80,8 @@ namespace HeightmapCollision.Tests
             stick.SetVal(new Vector2(0.9f, 0.2f));
             Assert.Equal(0.9f, stick.X);
             Assert.Equal(0f, stick.Y);
+            // Pushed from the centre, the stick has turned.
+            Assert.True(stick.ChangedDir);
             stick.SetVal(new Vector2(0.5f, 0.1f));
             Assert.False(stick.ChangedDir);
             stick.SetVal(new Vector2(0, 1));

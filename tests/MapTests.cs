@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
 using HeightmapCollision;
@@ -86,6 +87,15 @@ namespace HeightmapCollision.Tests
             yield return (Func<bool>)(() => d.Get<float>("m_CamT") == 1);
             yield return 0.3;
             Assert.Equal(1f, d.Get<float>("m_CamT"));
+
+            // A key steering the idle stick turns it once, not on every frame it is held.
+            EldaZa.Controller.Stick stick = HeightmapCollisionGame.m_Controller.LStick;
+            GameDriver.SetKey(Keys.A, true);
+            yield return (Func<bool>)(() => stick.HasValue);
+            Assert.True(stick.ChangedDir);
+            yield return 2;
+            Assert.False(stick.ChangedDir);
+            GameDriver.SetKey(Keys.A, false);
         }
 
         /// <summary>
@@ -151,6 +161,12 @@ namespace HeightmapCollision.Tests
             Assert.Equal(5000 - 75, game.Player.Coins);
             Assert.False(items[8].m_Purchased);
             Assert.Equal(225, items[8].Price);
+            // A key held over several frames buys once.
+            GameDriver.SetKey(Keys.Space, true);
+            yield return 5;
+            GameDriver.SetKey(Keys.Space, false);
+            yield return 2;
+            Assert.Equal(3, game.Player.SpeedBoostLevel);
             game.Player.SpeedBoostLevel = 4;
             yield return d.Press(VirtualController.A);
             Assert.Equal(5, game.Player.SpeedBoostLevel);

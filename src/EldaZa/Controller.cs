@@ -126,9 +126,9 @@ namespace EldaZa
                 // pushes onto one axis.
                 if (InVal.X < 0.25f && InVal.X > -0.25f) InVal.X = 0.0f;
                 if( InVal.Y < 0.25f && InVal.Y > -0.25f) InVal.Y = 0.0f;
-                // Normalizing a zero vector yields NaN components, so after a centred frame any
-                // dot product with the previous direction is NaN and compares false against 0.95.
-                this._normPrevDir = Vector2.Normalize(this.m_vVal);
+                // Normalizing a zero vector yields NaN components, so a centred stick leaves a
+                // previous direction of zero.
+                this._normPrevDir = this.m_vVal == Vector2.Zero ? Vector2.Zero : Vector2.Normalize(this.m_vVal);
                 this.m_vVal = InVal;
             }
         }
@@ -187,6 +187,11 @@ namespace EldaZa
         GamePadState previousGamePadState = GamePad.GetState(PlayerIndex.One);
 
         /// <summary>
+        /// Last frame's keyboard, so a key held over several frames reports Down once, then Held.
+        /// </summary>
+        KeyboardState previousKeyboardState = Keyboard.GetState();
+
+        /// <summary>
         /// Update the Controller's state
         /// </summary>
         /// <param name="InGameTime">GameTime of current update</param>
@@ -221,11 +226,11 @@ namespace EldaZa
                 (previousGamePadState.ThumbSticks.Left.X > 0.25f), (GP.ThumbSticks.Left.X > 0.25f)));
 
             LStick.SetState(FigureState(previousGamePadState.Buttons.LeftStick, GP.Buttons.LeftStick));
-            // SetVal runs after SetState so the stick's click state and direction are updated
-            // independently each frame.
-            LStick.SetVal(GP.ThumbSticks.Left);
+            // The sticks' directions are set once, after the keys below, so each SetVal compares
+            // with last frame's direction.
+            Vector2 LVal = GP.ThumbSticks.Left;
             RStick.SetState(FigureState(previousGamePadState.Buttons.RightStick, GP.Buttons.RightStick));
-            RStick.SetVal(GP.ThumbSticks.Right);
+            Vector2 RVal = GP.ThumbSticks.Right;
 
             // Triggers use the float overload, so any nonzero pressure counts as pressed.
             LT.SetState(FigureState(previousGamePadState.Triggers.Left, GP.Triggers.Left));
@@ -235,42 +240,45 @@ namespace EldaZa
             RT.SetVal(GP.Triggers.Right);
 
             // Keyboard overrides run after the pad so a held key replaces the pad-derived state.
-            // The one-argument FigureState only looks at the previous pad state, so a held key
-            // reports Down every frame while the pad button stays released.
-            if (KS.IsKeyDown(Keys.LeftControl)) X.SetState(FigureState(previousGamePadState.Buttons.X));
-            if (KS.IsKeyDown(Keys.LeftShift)) Y.SetState(FigureState(previousGamePadState.Buttons.Y));
-            if (KS.IsKeyDown(Keys.LeftAlt)) B.SetState(FigureState(previousGamePadState.Buttons.B));
-            if (KS.IsKeyDown(Keys.Space)) A.SetState(FigureState(previousGamePadState.Buttons.A));
+            // The one-argument FigureState is given the button's previous state from pad or key,
+            // so a held key reports Down once, then Held.
+            if (KS.IsKeyDown(Keys.LeftControl)) X.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.LeftControl) ? ButtonState.Pressed : previousGamePadState.Buttons.X));
+            if (KS.IsKeyDown(Keys.LeftShift)) Y.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.LeftShift) ? ButtonState.Pressed : previousGamePadState.Buttons.Y));
+            if (KS.IsKeyDown(Keys.LeftAlt)) B.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.LeftAlt) ? ButtonState.Pressed : previousGamePadState.Buttons.B));
+            if (KS.IsKeyDown(Keys.Space)) A.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Space) ? ButtonState.Pressed : previousGamePadState.Buttons.A));
 
-            if (KS.IsKeyDown(Keys.Escape)) Back.SetState(FigureState(previousGamePadState.Buttons.Back));
-            if (KS.IsKeyDown(Keys.Q)) Start.SetState(FigureState(previousGamePadState.Buttons.Start));
+            if (KS.IsKeyDown(Keys.Escape)) Back.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Escape) ? ButtonState.Pressed : previousGamePadState.Buttons.Back));
+            if (KS.IsKeyDown(Keys.Q)) Start.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Q) ? ButtonState.Pressed : previousGamePadState.Buttons.Start));
 
-            if (KS.IsKeyDown(Keys.Left)) Left.SetState(FigureState(previousGamePadState.DPad.Left));
-            if (KS.IsKeyDown(Keys.Right)) Right.SetState(FigureState(previousGamePadState.DPad.Right));
-            if (KS.IsKeyDown(Keys.Up)) Up.SetState(FigureState(previousGamePadState.DPad.Up));
-            if (KS.IsKeyDown(Keys.Down)) Down.SetState(FigureState(previousGamePadState.DPad.Down));
+            if (KS.IsKeyDown(Keys.Left)) Left.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Left) ? ButtonState.Pressed : previousGamePadState.DPad.Left));
+            if (KS.IsKeyDown(Keys.Right)) Right.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Right) ? ButtonState.Pressed : previousGamePadState.DPad.Right));
+            if (KS.IsKeyDown(Keys.Up)) Up.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Up) ? ButtonState.Pressed : previousGamePadState.DPad.Up));
+            if (KS.IsKeyDown(Keys.Down)) Down.SetState(FigureState(previousKeyboardState.IsKeyDown(Keys.Down) ? ButtonState.Pressed : previousGamePadState.DPad.Down));
 
             // Later lines win: holding Up and Right leaves the left stick at (1, 0), never a
             // diagonal.
-            if (KS.IsKeyDown(Keys.Up) || KS.IsKeyDown(Keys.W)) LStick.SetVal(new Vector2(0, 1));
-            if (KS.IsKeyDown(Keys.Left) || KS.IsKeyDown(Keys.A)) LStick.SetVal(new Vector2(-1, 0));
-            if (KS.IsKeyDown(Keys.Down) || KS.IsKeyDown(Keys.S)) LStick.SetVal(new Vector2(0, -1));
-            if (KS.IsKeyDown(Keys.Right) || KS.IsKeyDown(Keys.D)) LStick.SetVal(new Vector2(1, 0));
+            if (KS.IsKeyDown(Keys.Up) || KS.IsKeyDown(Keys.W)) LVal = new Vector2(0, 1);
+            if (KS.IsKeyDown(Keys.Left) || KS.IsKeyDown(Keys.A)) LVal = new Vector2(-1, 0);
+            if (KS.IsKeyDown(Keys.Down) || KS.IsKeyDown(Keys.S)) LVal = new Vector2(0, -1);
+            if (KS.IsKeyDown(Keys.Right) || KS.IsKeyDown(Keys.D)) LVal = new Vector2(1, 0);
 
             // Diagonal keys give (0.5, 0.5), which passes the 0.25 dead zone on both axes and
             // keeps its diagonal direction.
-            if (KS.IsKeyDown(Keys.U)) RStick.SetVal(new Vector2(-0.5f, 0.5f));
-            if (KS.IsKeyDown(Keys.I)) RStick.SetVal(new Vector2(0, 1));
-            if (KS.IsKeyDown(Keys.O)) RStick.SetVal(new Vector2(0.5f, 0.5f));
-            if (KS.IsKeyDown(Keys.J)) RStick.SetVal(new Vector2(-1, 0));
-            if (KS.IsKeyDown(Keys.L)) RStick.SetVal(new Vector2(1, 0));
-            if (KS.IsKeyDown(Keys.M)) RStick.SetVal(new Vector2(-0.5f, -0.5f));
-            if (KS.IsKeyDown(Keys.OemComma)) RStick.SetVal(new Vector2(0, -1));
-            if (KS.IsKeyDown(Keys.OemPeriod)) RStick.SetVal(new Vector2(0.5f, -0.5f));
+            if (KS.IsKeyDown(Keys.U)) RVal = new Vector2(-0.5f, 0.5f);
+            if (KS.IsKeyDown(Keys.I)) RVal = new Vector2(0, 1);
+            if (KS.IsKeyDown(Keys.O)) RVal = new Vector2(0.5f, 0.5f);
+            if (KS.IsKeyDown(Keys.J)) RVal = new Vector2(-1, 0);
+            if (KS.IsKeyDown(Keys.L)) RVal = new Vector2(1, 0);
+            if (KS.IsKeyDown(Keys.M)) RVal = new Vector2(-0.5f, -0.5f);
+            if (KS.IsKeyDown(Keys.OemComma)) RVal = new Vector2(0, -1);
+            if (KS.IsKeyDown(Keys.OemPeriod)) RVal = new Vector2(0.5f, -0.5f);
+            LStick.SetVal(LVal);
+            RStick.SetVal(RVal);
 
             // Must stay last; any read of previousGamePadState after this would see the current
             // frame.
             previousGamePadState = GP;
+            previousKeyboardState = KS;
         }
 
         /// <summary>
@@ -328,7 +336,7 @@ namespace EldaZa
             if (Prev == ButtonState.Released)
                 return eState.Down;
             if (Prev == ButtonState.Pressed)
-                return eState.Up;
+                return eState.Held;
             if (Prev == ButtonState.Pressed)
                 return eState.Held;
             return eState.NotHeld;
