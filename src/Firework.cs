@@ -123,6 +123,12 @@ namespace HeightmapCollision
             {
                 m_ExplodeEmitter.Destroy();
             }
+            else
+            {
+                // A rocket that has not burst yet has no explosion emitter to release its system.
+                m_ExplodeSystem.Game.Components.Remove(m_ExplodeSystem);
+                m_ExplodeSystem.Dispose();
+            }
             if (m_TrailEmitter != null)
             {
                 m_TrailEmitter.Destroy();

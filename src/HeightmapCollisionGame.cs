@@ -102,6 +102,7 @@ namespace HeightmapCollision
         const float m_TotalMusicFadeTime = 0.25f;
         const float m_TotalDuckFadeTime = 0.1f;
         private float m_CurMusicFadeTime = 0;
+        float m_MusicFadeLength = m_TotalMusicFadeTime;
         float m_FadeVolFrom = 0;
         float m_FadeVolTo = 0.8f;
         private float m_CurDuckTime = 0;        
@@ -419,6 +420,9 @@ namespace HeightmapCollision
             PlayerSaveDevice device = new PlayerSaveDevice(LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One));
 
             //Make sure you declare this as a game component!
+            //No device is in use here, so the ones of earlier prompts go.
+            for (int i = Components.Count - 1; i >= 0; i--)
+                if (Components[i] is PlayerSaveDevice) Components.RemoveAt(i);
             Components.Add(device);
 
             //Save it in the class level 
@@ -683,7 +687,6 @@ namespace HeightmapCollision
 
             player.Stop();
             player.HeldItem = null;
-            player.Coins = m_LastCoinCount;
 
             string requestedLevel = m_RequestedLevel;
             m_FadeIn = true;
@@ -711,6 +714,7 @@ namespace HeightmapCollision
                 }
                 CurrentLevel.Dispose();
             }
+            player.Coins = m_LastCoinCount;
 
             // Level files live at Content/Levels/<name>.txt, and the name must match a file there.
             string path = string.Format("Content/Levels/" + requestedLevel + ".txt");
@@ -983,7 +987,8 @@ namespace HeightmapCollision
 
             m_FadeVolFrom = MediaPlayer.Volume;
             m_FadeVolTo = target;
-            m_CurMusicFadeTime = m_TotalMusicFadeTime;
+            m_CurMusicFadeTime = fadeTime;
+            m_MusicFadeLength = fadeTime;
         }
 
         /// <summary>
@@ -1019,7 +1024,7 @@ namespace HeightmapCollision
 
                 // Goes from 0 to 1 over the fade. With 0.1 of 0.25 seconds left, the volume is 60%
                 // of the way to the target.
-                float timeScalar = 1.0f - (m_CurMusicFadeTime / m_TotalMusicFadeTime);
+                float timeScalar = 1.0f - (Math.Max(m_CurMusicFadeTime, 0) / m_MusicFadeLength);
                 MediaPlayer.Volume = MathHelper.Lerp(m_FadeVolFrom, m_FadeVolTo, timeScalar);
             }
 
@@ -1400,7 +1405,7 @@ namespace HeightmapCollision
             // every frame.
             if (m_StarInfoNumPossible < 1) return;
 
-            Vector2 pos = new Vector2(graphics.GraphicsDevice.Viewport.TitleSafeArea.Center.X - m_ToolTipFrame.Width / 2, graphics.GraphicsDevice.Viewport.TitleSafeArea.Bottom - m_StarInfoFrame.Height - 50);
+            Vector2 pos = new Vector2(graphics.GraphicsDevice.Viewport.TitleSafeArea.Center.X - m_StarInfoFrame.Width / 2, graphics.GraphicsDevice.Viewport.TitleSafeArea.Bottom - m_StarInfoFrame.Height - 50);
             m_SpriteBatch.Draw(m_StarInfoFrame, pos, Color.White);
             Vector2 starPos = pos;
             const int SPACING = 4;
@@ -1829,6 +1834,7 @@ namespace HeightmapCollision
             graphics.PreferredBackBufferHeight = 720;
 
             graphics.PreferMultiSampling = true;
+            graphics.ApplyChanges();
             Camera.NearPlaneDistance = 10f;
             Camera.FarPlaneDistance = 2000.0f;
             Camera.Stiffness = 6800.0f;
@@ -1838,8 +1844,6 @@ namespace HeightmapCollision
             Camera.AspectRatio =
                 (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height;
             Camera.Reset();
-
-            graphics.ApplyChanges();
 
             base.Initialize();
         }

@@ -170,7 +170,7 @@ namespace HeightmapCollision
 
                 if (value.Decompose(out scale, out rotation, out position))
                 {
-                    m_RollingMatrix = Matrix.CreateRotationX(rotation.X) * Matrix.CreateRotationX(rotation.Y) * Matrix.CreateRotationX(rotation.Z);
+                    m_RollingMatrix = Matrix.CreateFromQuaternion(rotation);
                     m_Position = position;
                 }
             }

@@ -175,6 +175,14 @@ namespace HeightmapCollision.Tests
 
             emitter.Destroy();
             Assert.DoesNotContain(system, game.Components);
+
+            // Fireworks destroyed while a rocket still rises, as when the credits end, release
+            // both its systems.
+            FireworkManager fireworks = new FireworkManager(game, 10, 50);
+            fireworks.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.6)));
+            Assert.Equal(2, game.Components.Count(c => c is ParticleSystem));
+            fireworks.Destroy();
+            Assert.DoesNotContain(game.Components, c => c is ParticleSystem);
         }
 
         [Fact]

@@ -137,6 +137,11 @@ namespace HeightmapCollision.Tests
             // Below the dead zone the ball stops.
             Step(ball, terrain, new Vector3(-0.05f, 0, 0), 1);
             Assert.Equal(new Vector3(-10, 5, 0), ball.Position);
+
+            // Set as a matrix, the ball keeps its roll and place.
+            Matrix rolled = Matrix.CreateRotationY(1) * Matrix.CreateTranslation(3, 5, 7);
+            ball.MyMatrix = rolled;
+            Assert.InRange(Vector3.Distance(Vector3.Transform(Vector3.UnitX, rolled), Vector3.Transform(Vector3.UnitX, ball.MyMatrix)), 0, 1e-4f);
         }
 
         [Fact]

@@ -203,10 +203,13 @@ namespace HeightmapCollision.Tests
         {
             yield return d.ToNewGame();
             HeightmapCollisionGame game = d.Game;
-            // Level01's portal stands at (200, 5, -100): touching it loads the level.
+            // Level01's portal stands at (200, 5, -100): touching it loads the level, and the
+            // coins picked up on the title map go along.
+            game.Player.Coins = 25;
             d.PlaceBall(new Vector3(140, 5, -100));
             yield return d.Roll(1, 0, 0.5);
             yield return (Func<bool>)(() => game.CurrentLevel.Name == "Level01");
+            Assert.Equal(25, game.Player.Coins);
             Assert.Same(d.Get<Song>("m_LevelSong_Bubbly"), MediaPlayer.Queue.ActiveSong);
 
             // Level03 cleared: its portal shows the level's stars and waits for A.
