@@ -250,12 +250,12 @@ namespace HeightmapCollision
         {
             get
             {
-                int numstartCleared = 0;
+                int numStarsCleared = 0;
                 for (int i = 0; i < TOTAL_STARS; i++)
                 {
-                    if (StarsCleared[i]) numstartCleared++;
+                    if (StarsCleared[i]) numStarsCleared++;
                 }
-                return numstartCleared;
+                return numStarsCleared;
             }
         }
         #region MenuStuff
@@ -580,7 +580,7 @@ namespace HeightmapCollision
                             writer.WriteLine(GetLevelsClearedString());
                             writer.WriteLine(GetItemsPurchasedString());
 
-                            writer.WriteLine(GetStarsClearedFromString());
+                            writer.WriteLine(GetStarsClearedString());
                             writer.WriteLine(m_SFXVolume.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             writer.WriteLine(m_MusicVolume.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             writer.WriteLine(m_CurrentSuit.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -651,7 +651,7 @@ namespace HeightmapCollision
         /// <summary>
         /// Always writes TOTAL_STARS entries, indexed by star ID.
         /// </summary>
-        string GetStarsClearedFromString()
+        string GetStarsClearedString()
         {
             string token = "";
             for (int i = 0; i < TOTAL_STARS; i++)
@@ -1200,12 +1200,12 @@ namespace HeightmapCollision
 
             // The credits level must list its wall as object 0 and its arrow as object 1. Their
             // rotations are forced every frame.
-            MazeObject m_DisappearingWall = CurrentLevel.m_Objects[0];
-            MazeObject m_RotatingArrow = CurrentLevel.m_Objects[1];
-            m_DisappearingWall.RotationY = -1.570797f;
-            m_RotatingArrow.RotationY = -1.3089975f;
-            Vector3 m_RotArrowPos = CurrentLevel.m_Objects[1].Position;
-            m_CreditsChaseTarget = m_RotArrowPos - new Vector3(150, 0, 0);
+            MazeObject disappearingWall = CurrentLevel.m_Objects[0];
+            MazeObject rotatingArrow = CurrentLevel.m_Objects[1];
+            disappearingWall.RotationY = -1.570797f;
+            rotatingArrow.RotationY = -1.3089975f;
+            Vector3 rotArrowPos = CurrentLevel.m_Objects[1].Position;
+            m_CreditsChaseTarget = rotArrowPos - new Vector3(150, 0, 0);
             csw.m_CWEffect_World.SetValue(Matrix.CreateTranslation(m_CreditsChaseTarget));
             csw.m_CWEffect_Proj.SetValue(Camera.Projection);
             csw.m_CWEffect_View.SetValue(Camera.View);
@@ -1215,8 +1215,8 @@ namespace HeightmapCollision
             {
                 // Fireworks launch in a band 700 to 10 units left of the arrow, which follows the
                 // credits view.
-                m_FireworksManager.LaunchZone_X_Min = (int)m_RotArrowPos.X - 700;
-                m_FireworksManager.LaunchZone_X_Max = (int)m_RotArrowPos.X - 10;
+                m_FireworksManager.LaunchZone_X_Min = (int)rotArrowPos.X - 700;
+                m_FireworksManager.LaunchZone_X_Max = (int)rotArrowPos.X - 10;
                 m_FireworksManager.Update(gameTime);
             }
         }
@@ -1529,21 +1529,21 @@ namespace HeightmapCollision
                         Vector2 subFrameShadowPos = new Vector2(subFramePos.X + 2, subFramePos.Y + 2);
                         if (item.m_Name == "Speed Boost")
                         {
-                            string epName = (Math.Min(5, Player.SpeedBoostLevel)).ToString();
-                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + epName, pos + subFrameShadowPos, Color.Black);
-                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + epName, pos + subFramePos, Player.SpeedBoostLevel < 5 ? color : color * 0.5f);
+                            string levelText = (Math.Min(5, Player.SpeedBoostLevel)).ToString();
+                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + levelText, pos + subFrameShadowPos, Color.Black);
+                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + levelText, pos + subFramePos, Player.SpeedBoostLevel < 5 ? color : color * 0.5f);
                         }
                         else if (item.m_Name == "Zoom Out")
                         {
-                            string caName = (Math.Min(5, ZoomLevel)).ToString();
-                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + caName, pos + subFrameShadowPos, Color.Black);
-                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + caName, pos + subFramePos, ZoomLevel < 5 ? color : color * 0.5f);
+                            string levelText = (Math.Min(5, ZoomLevel)).ToString();
+                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + levelText, pos + subFrameShadowPos, Color.Black);
+                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + levelText, pos + subFramePos, ZoomLevel < 5 ? color : color * 0.5f);
                         }
                         else if (item.m_Name == "Red Suit")
                         {
-                            string caoName = (Math.Min(5, Player.MagnetLevel)).ToString();
-                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + caoName, pos + subFrameShadowPos, Color.Black);
-                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + caoName, pos + subFramePos, Player.MagnetLevel < 5 ? color : color * 0.5f);
+                            string levelText = (Math.Min(5, Player.MagnetLevel)).ToString();
+                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + levelText, pos + subFrameShadowPos, Color.Black);
+                            m_SpriteBatch.DrawString(m_ShopFontBig, "Lv." + levelText, pos + subFramePos, Player.MagnetLevel < 5 ? color : color * 0.5f);
                         }
                     }
                     pos.X += item.m_Texture.Width + frameSpacing;

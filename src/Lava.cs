@@ -55,15 +55,15 @@ namespace HeightmapCollision
             ScaleZ = scaleZ;
             // The area is 70% of the scaled bounding radius. For example, radius 100, scaleX 2 and
             // scaleZ 1 at the origin give X in (-140, 140) and Z in (-70, 70).
-            const float m_AreaScaleDown = 0.7f;
+            const float areaScaleDown = 0.7f;
             // Only the first mesh's bounding sphere is used.
-            BoundingSphere radiusX = Model.Meshes[0].BoundingSphere;
-            float scaleXAmt = ScaleX * m_AreaScaleDown;
-            float scaleZAmt = ScaleZ * m_AreaScaleDown;
-            areaMin.X = position.X - radiusX.Radius * scaleXAmt;
-            areaMin.Y = position.Z - radiusX.Radius * scaleZAmt;
-            areaMax.X = position.X + radiusX.Radius * scaleXAmt;
-            areaMax.Y = position.Z + radiusX.Radius * scaleZAmt;
+            BoundingSphere boundingSphere = Model.Meshes[0].BoundingSphere;
+            float scaleXAmt = ScaleX * areaScaleDown;
+            float scaleZAmt = ScaleZ * areaScaleDown;
+            areaMin.X = position.X - boundingSphere.Radius * scaleXAmt;
+            areaMin.Y = position.Z - boundingSphere.Radius * scaleZAmt;
+            areaMax.X = position.X + boundingSphere.Radius * scaleXAmt;
+            areaMax.Y = position.Z + boundingSphere.Radius * scaleZAmt;
         }
 
         public override void OnTrigger()

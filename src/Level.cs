@@ -132,11 +132,11 @@ namespace HeightmapCollision
                         // Format is "STAR id x y z". A star already cleared is never created, so
                         // it cannot be collected twice.
                         case "STAR":
-                            string[] data_x = line.Split(' ');
-                            int id = Global.ParseInt(data_x[1]);
+                            string[] starData = line.Split(' ');
+                            int id = Global.ParseInt(starData[1]);
                             if (m_Game.StarCleared(id))
                                 break;
-                            Star star = new Star(m_Game, id, new Vector3(Global.ParseFloat(data_x[2]), Global.ParseFloat(data_x[3]), Global.ParseFloat(data_x[4])),
+                            Star star = new Star(m_Game, id, new Vector3(Global.ParseFloat(starData[2]), Global.ParseFloat(starData[3]), Global.ParseFloat(starData[4])),
                                 Content.Load<Model>("star"), null);
                             m_Objects.Add(star);
                             break;
@@ -146,18 +146,18 @@ namespace HeightmapCollision
                         case "BIGCOIN":
                             if (!m_Game.Player.UnlockedItem("Big Coins"))
                                 break;
-                            string[] data_y = line.Split(' ');
-                            BigCoin bc = new BigCoin(m_Game, new Vector3(Global.ParseFloat(data_y[1]), Global.ParseFloat(data_y[2]), Global.ParseFloat(data_y[3])),
+                            string[] bigCoinData = line.Split(' ');
+                            BigCoin bc = new BigCoin(m_Game, new Vector3(Global.ParseFloat(bigCoinData[1]), Global.ParseFloat(bigCoinData[2]), Global.ParseFloat(bigCoinData[3])),
                                 Content.Load<Model>("bigCoin"), null);
                             m_Objects.Add(bc);
                             break;
                         case "BRONTY":
-                            string[] data_z = line.Split(' ');
+                            string[] brontyData = line.Split(' ');
                             // Optional fifth and sixth fields override the model and texture. A
                             // texture is only read from the line when it has at least six fields.
-                            Model model = (data_z.Length > 4 ? Content.Load<Model>(data_z[4]) : Content.Load<Model>("door"));
-                            Texture2D texture = (data_z.Length > 5 ? Content.Load<Texture2D>("Textures/" + data_z[5]) : Content.Load<Texture2D>("Textures/blueDoor"));
-                            Bronty bronty = new Bronty(m_Game, "hammer", new Vector3(Global.ParseFloat(data_z[1]), Global.ParseFloat(data_z[2]), Global.ParseFloat(data_z[3])),
+                            Model model = (brontyData.Length > 4 ? Content.Load<Model>(brontyData[4]) : Content.Load<Model>("door"));
+                            Texture2D texture = (brontyData.Length > 5 ? Content.Load<Texture2D>("Textures/" + brontyData[5]) : Content.Load<Texture2D>("Textures/blueDoor"));
+                            Bronty bronty = new Bronty(m_Game, "hammer", new Vector3(Global.ParseFloat(brontyData[1]), Global.ParseFloat(brontyData[2]), Global.ParseFloat(brontyData[3])),
                                 model, texture);
                             m_Objects.Add(bronty);
                             break;
@@ -171,46 +171,46 @@ namespace HeightmapCollision
                             m_Objects.Add(princess);
                             break;
                         case "HAMMER":
-                            string[] data_a = line.Split(' ');
-                            Hammer hammer = new Hammer(m_Game, "hammer", new Vector3(Global.ParseFloat(data_a[1]), Global.ParseFloat(data_a[2]), Global.ParseFloat(data_a[3])),
+                            string[] hammerData = line.Split(' ');
+                            Hammer hammer = new Hammer(m_Game, "hammer", new Vector3(Global.ParseFloat(hammerData[1]), Global.ParseFloat(hammerData[2]), Global.ParseFloat(hammerData[3])),
                                 Content.Load<Model>("hammer"), Content.Load<Texture2D>("Textures/mallet"));
                             m_Objects.Add(hammer);
                             break;
                         case "BLUEDOOR":
-                            string[] data_b = line.Split(' ');
-                            Door blueDoor = new Door(m_Game, "blue", new Vector3(Global.ParseFloat(data_b[1]), Global.ParseFloat(data_b[2]), Global.ParseFloat(data_b[3])),
+                            string[] blueDoorData = line.Split(' ');
+                            Door blueDoor = new Door(m_Game, "blue", new Vector3(Global.ParseFloat(blueDoorData[1]), Global.ParseFloat(blueDoorData[2]), Global.ParseFloat(blueDoorData[3])),
                                 Content.Load<Model>("door"), Content.Load<Texture2D>("Textures/blueDoor"));
                             m_Objects.Add(blueDoor);
                             break;
                         // All three key colours share the "key" model and differ only in tag and
                         // texture. A door and its key are linked only by the matching colour tag.
                         case "BLUEKEY":
-                            string[] data_c = line.Split(' ');
-                            DoorKey blueKey = new DoorKey(m_Game, "blue", new Vector3(Global.ParseFloat(data_c[1]), Global.ParseFloat(data_c[2]), Global.ParseFloat(data_c[3])),
+                            string[] blueKeyData = line.Split(' ');
+                            DoorKey blueKey = new DoorKey(m_Game, "blue", new Vector3(Global.ParseFloat(blueKeyData[1]), Global.ParseFloat(blueKeyData[2]), Global.ParseFloat(blueKeyData[3])),
                                 KeyModel_Blue, Content.Load<Texture2D>("Textures/blueDoor"));
                             m_Objects.Add(blueKey);
                             break;
                         case "REDDOOR":
-                            string[] data_d = line.Split(' ');
-                            Door redDoor = new Door(m_Game, "red", new Vector3(Global.ParseFloat(data_d[1]), Global.ParseFloat(data_d[2]), Global.ParseFloat(data_d[3])),
+                            string[] redDoorData = line.Split(' ');
+                            Door redDoor = new Door(m_Game, "red", new Vector3(Global.ParseFloat(redDoorData[1]), Global.ParseFloat(redDoorData[2]), Global.ParseFloat(redDoorData[3])),
                                 Content.Load<Model>("door"), Content.Load<Texture2D>("Textures/redDoor"));
                             m_Objects.Add(redDoor);
                             break;
                         case "REDKEY":
-                            string[] data_e = line.Split(' ');
-                            DoorKey redKey = new DoorKey(m_Game, "red", new Vector3(Global.ParseFloat(data_e[1]), Global.ParseFloat(data_e[2]), Global.ParseFloat(data_e[3])),
+                            string[] redKeyData = line.Split(' ');
+                            DoorKey redKey = new DoorKey(m_Game, "red", new Vector3(Global.ParseFloat(redKeyData[1]), Global.ParseFloat(redKeyData[2]), Global.ParseFloat(redKeyData[3])),
                                 KeyModel_Red, Content.Load<Texture2D>("Textures/redDoor"));
                             m_Objects.Add(redKey);
                             break;
                         case "YELLOWDOOR":
-                            string[] data_f = line.Split(' ');
-                            Door yellowDoor = new Door(m_Game, "yellow", new Vector3(Global.ParseFloat(data_f[1]), Global.ParseFloat(data_f[2]), Global.ParseFloat(data_f[3])),
+                            string[] yellowDoorData = line.Split(' ');
+                            Door yellowDoor = new Door(m_Game, "yellow", new Vector3(Global.ParseFloat(yellowDoorData[1]), Global.ParseFloat(yellowDoorData[2]), Global.ParseFloat(yellowDoorData[3])),
                                 Content.Load<Model>("door"), Content.Load<Texture2D>("Textures/yellowDoor"));
                             m_Objects.Add(yellowDoor);
                             break;
                         case "YELLOWKEY":
-                            string[] data_g = line.Split(' ');
-                            DoorKey yellowKey = new DoorKey(m_Game, "yellow", new Vector3(Global.ParseFloat(data_g[1]), Global.ParseFloat(data_g[2]), Global.ParseFloat(data_g[3])),
+                            string[] yellowKeyData = line.Split(' ');
+                            DoorKey yellowKey = new DoorKey(m_Game, "yellow", new Vector3(Global.ParseFloat(yellowKeyData[1]), Global.ParseFloat(yellowKeyData[2]), Global.ParseFloat(yellowKeyData[3])),
                                 KeyModel_Yellow, Content.Load<Texture2D>("Textures/yellowDoor"));
                             m_Objects.Add(yellowKey);
                             break;
