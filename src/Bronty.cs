@@ -81,7 +81,7 @@ namespace HeightmapCollision
             m_GrowlSound[1] = game.Content.Load<SoundEffect>("Audio/BrontyGrowl2");
             m_BounceSound = game.Content.Load<SoundEffect>("Audio/Bounce");
             // The first growl comes after a random whole-second delay.
-            m_CurGrowlTimer = (float)random.Next(growlTimeMin, growlTimeMax);
+            m_CurGrowlTimer = random.Next(growlTimeMin, growlTimeMax);
         }
 
 
@@ -122,7 +122,7 @@ namespace HeightmapCollision
             else
             {
                 // Subtracts the frame time and tests for expiry in one expression.
-                if ((m_CurGrowlTimer = m_CurGrowlTimer - (float )gameTime.ElapsedGameTime.TotalSeconds) < 0)
+                if ((m_CurGrowlTimer = m_CurGrowlTimer - elapsedInSec) < 0)
                 {
                     // Gives 0 to 9: values 0 to 6 play the first growl (70%), and 7 to 9 play the
                     // second (30%).
@@ -135,7 +135,7 @@ namespace HeightmapCollision
                     {
                         m_GrowlSound[1].Play();
                     }
-                    m_CurGrowlTimer = (float)random.Next(growlTimeMin, growlTimeMax);
+                    m_CurGrowlTimer = random.Next(growlTimeMin, growlTimeMax);
                 }
             }
 

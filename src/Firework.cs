@@ -64,7 +64,7 @@ namespace HeightmapCollision
 
             // Random.Next excludes its upper bound, so Next(200, 300) / 100 gives 2.00 to 2.99
             // seconds. Over 2.5 seconds at speed 80 the rocket climbs 200 units.
-            m_Fuse = ((float)random.Next(m_FuseMin, m_FuseMax) / 100f);
+            m_Fuse = random.Next(m_FuseMin, m_FuseMax) / 100f;
         }
 
         /// <summary>

@@ -462,11 +462,10 @@ namespace HeightmapCollision
             // The line order read here must match the order written in SaveGame exactly. Every
             // value is positional. Any exception, such as a bad number or an out-of-range index,
             // is swallowed by the empty catch.
-            FileAction action = null;
             try{
                 if (Global.SaveDevice.FileExists(Global.containerName, Global.fileName_options))
                 {
-                    Global.SaveDevice.Load(Global.containerName, Global.fileName_options, action ?? (action = delegate(Stream stream)
+                    Global.SaveDevice.Load(Global.containerName, Global.fileName_options, delegate(Stream stream)
                     {
                         using (StreamReader reader = new StreamReader(stream))
                         {
@@ -550,7 +549,7 @@ namespace HeightmapCollision
                             m_StyleUnlocked_BlackLight = Global.ParseBool(line);
                             #endregion
                         }
-                    }));
+                    });
                 }
             }
             catch{}
@@ -564,7 +563,6 @@ namespace HeightmapCollision
         /// </summary>
         public void SaveGame()
         {
-            FileAction action = null;
             // On the title map the live coin count is saved. Inside a level only the count banked
             // before entering is saved, so coins from an unfinished level are not kept.
             coinCountToSave = CurrentLevel.Name == "Title" ? Player.Coins : m_LastCoinCount;
@@ -572,7 +570,7 @@ namespace HeightmapCollision
             {
                 if (Global.SaveDevice.IsReady)
                 {
-                    Global.SaveDevice.SaveAsync(Global.containerName, Global.fileName_options, action ?? (action = delegate(Stream stream)
+                    Global.SaveDevice.SaveAsync(Global.containerName, Global.fileName_options, delegate(Stream stream)
                     {
                         using (StreamWriter writer = new StreamWriter(stream))
                         {
@@ -597,7 +595,7 @@ namespace HeightmapCollision
                             writer.WriteLine(m_StyleUnlocked_BlackLight.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             
                         }
-                    }));
+                    });
                 }
             }
             catch{}
@@ -1195,8 +1193,6 @@ namespace HeightmapCollision
         void UpdateCredits(GameTime gameTime)
         {
             m_Credits.Update(gameTime);
-            float timeTicks = (float)gameTime.ElapsedGameTime.TotalSeconds;
-            Vector3 creditsResetOffset = new Vector3(timeTicks * 10, 0, 0);
 
             // The credits level must list its wall as object 0 and its arrow as object 1. Their
             // rotations are forced every frame.
@@ -1842,7 +1838,7 @@ namespace HeightmapCollision
             Camera.Mass = 50.0f;
 
             Camera.AspectRatio =
-                (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height;
+                (float)GraphicsDevice.Viewport.Width / GraphicsDevice.Viewport.Height;
             Camera.Reset();
 
             base.Initialize();

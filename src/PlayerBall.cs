@@ -479,28 +479,20 @@ namespace HeightmapCollision
                 // Probes the leading edge, 12 ahead when moving +X and 6 behind otherwise; a
                 // blocked axis only resets X, so the ball can still slide along Z.
                 Vector3 collisionOffset = new Vector3(actualMovement.X > 0 ? m_Radius : -6f, 0, 0);
-                bool xOnPavement = false;
-                if (!xOnPavement)
+                if (WillCollide(heightMapInfo, newPos + collisionOffset))
                 {
-                    if (WillCollide(heightMapInfo, newPos + collisionOffset))
-                    {
-                        newPos.X = originalPos.X;
-                    }
+                    newPos.X = originalPos.X;
                 }
                 // The Z check probes three points across the ball's width (X offsets 0, +12 and
                 // -6), and any grass among them cancels the Z movement.
                 collisionOffset = new Vector3(0, 0, actualMovement.Z > 0 ? m_Radius : -9f);
                 Vector3 collisionOffset2 = new Vector3(collisionOffset.X + m_Radius, collisionOffset.Y, collisionOffset.Z);
                 Vector3 collisionOffset3 = new Vector3(collisionOffset.X - 6f, collisionOffset.Y, collisionOffset.Z);
-                bool zOnPavement = false;
-                if (!zOnPavement)
+                if (heightMapInfo.GetHeight(newPos + collisionOffset) != 0 ||
+                    heightMapInfo.GetHeight(newPos + collisionOffset2) != 0 ||
+                    heightMapInfo.GetHeight(newPos + collisionOffset3) != 0)
                 {
-                    if (heightMapInfo.GetHeight(newPos + collisionOffset) != 0 ||
-                        heightMapInfo.GetHeight(newPos + collisionOffset2) != 0 ||
-                        heightMapInfo.GetHeight(newPos + collisionOffset3) != 0)
-                    {
-                        newPos.Z = originalPos.Z;
-                    }
+                    newPos.Z = originalPos.Z;
                 }
 
                 if (newPos != originalPos)
