@@ -337,8 +337,6 @@ namespace EldaZa
                 return eState.Down;
             if (Prev == ButtonState.Pressed)
                 return eState.Held;
-            if (Prev == ButtonState.Pressed)
-                return eState.Held;
             return eState.NotHeld;
         }
 
