@@ -1046,7 +1046,7 @@ namespace HeightmapCollision
             if (AwaitingStartPress || m_MenuState == MenuState.Title)
             {
                 Camera.ChasePosition = m_TitleCamPos;
-                m_CamT = 0.5f;
+                m_CamT = m_TitleCamZoom;
                 ZoomCamera(0);
             }
             else if (IsCredits)
@@ -1063,7 +1063,7 @@ namespace HeightmapCollision
                 // saved target.
                 float t = 1 - (m_CurCamTransTime / m_TotalFadeTime);
                 Camera.ChasePosition = Vector3.Lerp(m_TitleCamPos, player.Position, t);
-                m_CamT = MathHelper.Lerp(0.5f, m_CamTTarget, t);
+                m_CamT = MathHelper.Lerp(m_TitleCamZoom, m_CamTTarget, t);
                 ZoomCamera(0);
             }
             else Camera.ChasePosition = player.Position;
@@ -2186,7 +2186,7 @@ namespace HeightmapCollision
                                 TipString = "                         Press |[A]| to enter shop";
                                 if (m_Controller.A.IsDown())
                                 {
-                                    m_ShopSpeech = (m_CurrentSuit == 3) ? "Hey, I like your style! How about a discount?" : "Welcome to the items shop. What would you like?";
+                                    m_ShopSpeech = (m_CurrentSuit == Suits.Gold) ? "Hey, I like your style! How about a discount?" : "Welcome to the items shop. What would you like?";
                                     m_MenuState = MenuState.Store;
                                     RefreshLeveledItems(null);
                                 }

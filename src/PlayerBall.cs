@@ -275,7 +275,7 @@ namespace HeightmapCollision
             // Owning "W-Coins" doubles each pickup, and the total is capped at 9999; for example,
             // 9990 plus 2 * 5 gives 10000, which is clamped to 9999.
             int pickupAmount = m_Game.Player.UnlockedItem("W-Coins") ? amount * 2 : amount;
-            m_Coins = Math.Min(m_Coins + pickupAmount, 9999);
+            m_Coins = Math.Min(m_Coins + pickupAmount, HeightmapCollisionGame.COIN_MAX);
         }
 
         public void Stop()
